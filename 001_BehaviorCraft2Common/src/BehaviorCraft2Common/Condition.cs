@@ -1,0 +1,7 @@
+namespace BehaviorCraft2Common
+{
+    public abstract class Condition : ZeroChildNode
+    {
+        protected Condition() { }
+    }
+}
