@@ -15,8 +15,8 @@ namespace BehaviorCraft2Common
     public class AParallel : Parallel
     {
         // Create AParallel Node, all children must return the condition for the parallel node to return.
-        public AParallel()
-            :base()
+        public AParallel(params Node[] nodes)
+            :base(nodes)
         {
 
         }

@@ -278,6 +278,72 @@ namespace BehaviorCraft2Common.Utils
         }
 
         /// <summary>
+        /// Instantiates a parallel node. Currently supports AParallel, SParallel and MParallel.
+        /// Has special requirements for the SParallel, that the value pair has the key MustSucceed, and a True or False
+        /// separated by # for each child node. 1 child node = 1 value. they need to match.
+        /// The MParallel requires the key MinSuccess, the minimum number of children that must succeed.
+        /// </summary>
+        /// <param name="nodeType"></param>
+        /// <param name="nodeName"></param>
+        /// <param name="children"></param>
+        /// <param name="parameters"></param>
+        /// <returns></returns>
+        private Parallel InstantiateParallelNode(string nodeType, string nodeName,
+            List<Node> children, params KeyValuePair<string, string>[] parameters)
+        {
+            if (nodeType == "AParallel")
+            {
+                return new AParallel(children.ToArray());
+            }
+            else if (nodeType == "SParallel")
+            {
+                string[] mustSucceed = new string[0];
+
+                // Look through the parameters
+                foreach (KeyValuePair<string, string> parameter in parameters)
+                {
+                    // Find key containing "MustSucceed" and set the string array to the values.
+                    if (parameter.Key == "MustSucceed")
+                    {
+                        mustSucceed = parameter.Value.Split('#');
+                        break;
+                    }
+                }
+
+                // Check counts
+                if (children.Count == mustSucceed.Length)
+                {
+                    // Create key value pair of nodes and bools.
+                    KeyValuePair<Node, bool>[] nodePair = new KeyValuePair<Node, bool>[children.Count];
+
+                    for (int i = 0; i < nodePair.Length; i++)
+                    {
+                        nodePair[i] = new KeyValuePair<Node, bool>(children[i], Convert.ToBoolean(mustSucceed[i].Trim()));
+                    }
+
+                    // Create SParallel.
+                    return new SParallel(nodePair);
+                }
+                else
+                    throw new Exception("Number of children and number of MustSucceed values do not match or no MustSucceed values found");
+            }
+            else if (nodeType == "MParallel")
+            {
+                // Find the minimum number of children to succeed.
+                foreach (KeyValuePair<string, string> parameter in parameters)
+                {
+                    if (parameter.Key == "MinSuccess")
+                    {
+                        return new MParallel(Convert.ToInt32(parameter.Value, CultureInfo.InvariantCulture), children.ToArray());
+                    }
+                }
+                throw new Exception("No MinSuccess found for MParallel");
+            }
+            else
+                throw new Exception("No valid parallel type defined");
+        }
+
+        /// <summary>
         /// Returns a Sequence.
         /// </summary>
         /// <param name="nodeType"></param>

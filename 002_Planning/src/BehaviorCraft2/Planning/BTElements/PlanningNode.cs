@@ -37,9 +37,9 @@ namespace BehaviorCraft2.Planning
         public override void Execute()
         {
             //Start replanning if the we are reaching the execution for the first time.
-            if (this.status == NodeStatus.INITIALIZED)
+            if (this.status == NodeStatus.Initialized)
             {
-                this.status = NodeStatus.RUNNING;
+                this.status = NodeStatus.Active;
                 planner = BlackBoard.GetValueFromBlackBoard<Planner>(this.parentTree.BlackBoardName, "Planner");
                 try
                 {
@@ -52,7 +52,7 @@ namespace BehaviorCraft2.Planning
                 
                 if (virtualBehaviorTree == null) //If a plan was not available, set to fail
                 {
-                    this.status = NodeStatus.EXECUTIONFAILURE;
+                    this.status = NodeStatus.Failed;
                     return;
                 }
                 else
@@ -64,30 +64,33 @@ namespace BehaviorCraft2.Planning
             virtualBehaviorTree.Execute();
 
             //Set status depnding on if the virtual tree is running or finished (success or failure).
-            if(virtualBehaviorTree.Status == NodeStatus.RUNNING)
+            if(virtualBehaviorTree.Status == NodeStatus.Active)
             {
                 //No state change yet, the virtual tree is still running.
             }
-            else if (virtualBehaviorTree.Status == NodeStatus.EXECUTIONFAILURE)
+            else if (virtualBehaviorTree.Status == NodeStatus.Failed)
             {
                 //The plan failed execution (took too long, aka idle loops) can retry on next execution.
                 BlackBoard.WriteValueOnBlackBoard(this.parentTree.BlackBoardName, this.goal.Name + "Replans", replans++);
                 this.Clear();
             }
-            else if (virtualBehaviorTree.Status == NodeStatus.TIMEOUT)
+            else if (virtualBehaviorTree.Status == NodeStatus.Interrupted)
             {
-                this.status = NodeStatus.TIMEOUT;
+                this.status = NodeStatus.Interrupted;
             }
             else //If we finished the plan
             {
-                this.status = NodeStatus.OTHERFAILURE;
+                if (goal.Satisfied())
+                    this.status = NodeStatus.Succeeded;
+                else
+                    this.status = NodeStatus.Failed;
             }
             
         }
 
         public override void Clear()
         {
-            this.status = NodeStatus.INITIALIZED;
+            this.status = NodeStatus.Initialized;
             this.virtualBehaviorTree = null;
             this.replans = 0;
         }
