@@ -119,6 +119,18 @@ namespace BehaviorCraft2Tests
         }
 
         [Fact]
+        public void ClearedTreeRunsItsChildrenAgain()
+        {
+            BehaviorTree tree = loader.GetBehaviorTree("AParallel");
+            Assert.Equal(NodeStatus.Succeeded, Run(tree));
+
+            tree.Clear();
+            Assert.Equal(NodeStatus.Initialized, tree.Status);
+            Assert.Equal(NodeStatus.Succeeded, Run(tree));
+            Assert.Equal(new[] { "A", "B", "A", "B" }, TestGame.Ran);
+        }
+
+        [Fact]
         public void BlackBoardKeepsValuesByBoardAndName()
         {
             string board = BlackBoard.NewBehaviorTreeBlackBoard("BoardTest");

@@ -26,6 +26,73 @@ namespace BehaviorCraft2Tests
             return new Planner(planning.Goals, trees, planning.Library, useDiscounted, false);
         }
 
+        [Fact]
+        public void LoadsGoalsAndLibrary()
+        {
+            Assert.Equal(6, planning.Goals.Count);
+            Assert.Equal(5, planning.Library.Count);
+            Assert.Equal(2, planning.GetGoalByName("Camp").Decompositions[0].DecomposedTo.Count);
+            Assert.Equal(0.9, planning.GetGoalByName("Camp").Decompositions[0].Discount);
+            Assert.Null(planning.GetGoalByName("Nope"));
+        }
+
+        [Theory]
+        [InlineData("<Planning><Library/></Planning>", "No Goals were found in provided xml file")]
+        [InlineData("<Planning><Goals/></Planning>", "No library was found in provided xml file")]
+        public void RefusesAPlanningFileWithoutGoalsOrLibrary(string xml, string message)
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, xml);
+
+            Exception e = Assert.Throws<Exception>(() => new PlanningBehaviorTreeLoader(path, new TestPlanning()));
+            Assert.Equal(message, e.Message);
+        }
+
+        [Fact]
+        public void PlansAGoalThroughAChainOfEntries()
+        {
+            BehaviorTree plan = NewPlanner(false).Plan(planning.GetGoalByName("BeWarm"));
+
+            Assert.Equal(NodeStatus.Succeeded, BehaviorTreeTests.Run(plan));
+            Assert.Equal(new[] { "GetWood", "MakeFire" }, TestGame.Ran);
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void DecomposesAGoalThatNoEntryReaches(bool useDiscounted)
+        {
+            BehaviorTree plan = NewPlanner(useDiscounted).Plan(planning.GetGoalByName("Camp"));
+
+            Assert.Equal(NodeStatus.Succeeded, BehaviorTreeTests.Run(plan));
+            Assert.Equal(new[] { "GetWood", "MakeFire", "Eat" }, TestGame.Ran);
+        }
+
+        [Fact]
+        public void RefusesAGoalNotGivenAndGivesNoPlanForASatisfiedGoal()
+        {
+            Planner planner = new Planner(new List<Goal> { planning.GetGoalByName("BeWarm") }, trees, planning.Library, false, false);
+            Exception e = Assert.Throws<Exception>(() => planner.Plan(planning.GetGoalByName("BeFed")));
+            Assert.Equal("Goal was not present in planner", e.Message);
+
+            TestGame.World["Warm"] = true;
+            Assert.Null(planner.Plan(planning.GetGoalByName("BeWarm")));
+        }
+
+        [Fact]
+        public void DebugLogKeepsEveryLine()
+        {
+            Logger.LogPath = Path.GetTempFileName();
+
+            new Planner(planning.Goals, trees, planning.Library, false, true).Plan(planning.GetGoalByName("BeWarm"));
+            Planner.Debug = false;
+
+            string[] lines = File.ReadAllLines(Logger.LogPath);
+            Assert.Equal(5, lines.Length);
+            Assert.Equal("Number of goals: 6", lines[0]);
+            Assert.EndsWith(" is in goals: True", lines[4]);
+        }
+
         // A tree whose blackboard holds the Planner, as a game runs a PlanningNode.
         private BehaviorTree PlanningTree(string goal, string board)
         {
@@ -45,6 +112,19 @@ namespace BehaviorCraft2Tests
             Assert.Equal(expected, BehaviorTreeTests.Run(tree));
             Assert.Equal(ran, string.Join(",", TestGame.Ran));
             BlackBoard.EraseBlackBoard(goal + "Test");
+        }
+
+        [Fact]
+        public void PlanningNodeCountsItsReplans()
+        {
+            BehaviorTree tree = PlanningTree("BeDry", "ReplanTest");
+
+            tree.Execute();
+            Assert.Equal(1, BlackBoard.GetValueFromBlackBoard<int>("ReplanTest", "BeDryReplans"));
+            tree.Execute();
+            Assert.Equal(2, BlackBoard.GetValueFromBlackBoard<int>("ReplanTest", "BeDryReplans"));
+            Assert.Equal(NodeStatus.Active, tree.Status);
+            BlackBoard.EraseBlackBoard("ReplanTest");
         }
     }
 }

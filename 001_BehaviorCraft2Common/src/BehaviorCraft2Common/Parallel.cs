@@ -24,6 +24,7 @@ namespace BehaviorCraft2Common
             {
                 children[i].Clear();
             }
+            status = NodeStatus.Initialized;
         }
     }
 }

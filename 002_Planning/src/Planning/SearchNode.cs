@@ -123,7 +123,7 @@ namespace BehaviorCraft2.Planning
             }
             catch
             {
-                return null;
+                return new List<SearchNode>();
             }
 
             List<SearchNode> temp = new List<SearchNode>();

@@ -14,7 +14,7 @@ namespace BehaviorCraft2Common.Utils
         public static string LogPath { get { return logPath; } set { logPath = value; } }
         public static void WriteLine(string text)
         {
-            using (writer = new StreamWriter(logPath))
+            using (writer = new StreamWriter(logPath, true))
             {
                 writer.WriteLine(text);
             }

@@ -71,8 +71,9 @@ namespace BehaviorCraft2.Planning
             else if (virtualBehaviorTree.Status == NodeStatus.Failed)
             {
                 //The plan failed execution (took too long, aka idle loops) can retry on next execution.
-                BlackBoard.WriteValueOnBlackBoard(this.parentTree.BlackBoardName, this.goal.Name + "Replans", replans++);
-                this.Clear();
+                BlackBoard.WriteValueOnBlackBoard(this.parentTree.BlackBoardName, this.goal.Name + "Replans", ++replans);
+                this.status = NodeStatus.Initialized;
+                this.virtualBehaviorTree = null;
             }
             else if (virtualBehaviorTree.Status == NodeStatus.Interrupted)
             {
