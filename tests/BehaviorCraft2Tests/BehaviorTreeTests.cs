@@ -40,7 +40,7 @@ namespace BehaviorCraft2Tests
         {
             List<string> trees = loader.AvailableTrees();
 
-            Assert.Equal(23, trees.Count);
+            Assert.Equal(27, trees.Count);
             Assert.Equal("Sequence", trees[0]);
         }
 
@@ -88,10 +88,14 @@ namespace BehaviorCraft2Tests
         // Each node type's rule; null where the order of the runs is random.
         [Theory]
         [InlineData("SequenceFail", NodeStatus.Failed, "A,F")]
+        [InlineData("SequenceException", NodeStatus.Exception, "A,E")]
         [InlineData("Selector", NodeStatus.Succeeded, "F,A")]
         [InlineData("SelectorFail", NodeStatus.Failed, "F,G")]
+        [InlineData("SelectorInterrupted", NodeStatus.Succeeded, "I,A")]
+        [InlineData("PlainSelector", NodeStatus.Succeeded, "F,A")]
         [InlineData("Probability", NodeStatus.Succeeded, null)]
         [InlineData("ProbabilityFail", NodeStatus.Failed, null)]
+        [InlineData("ProbabilityInterrupted", NodeStatus.Failed, null)]
         [InlineData("AParallel", NodeStatus.Succeeded, "A,B")]
         [InlineData("AParallelFail", NodeStatus.Failed, "A,F")]
         [InlineData("SParallel", NodeStatus.Succeeded, "A,F")]

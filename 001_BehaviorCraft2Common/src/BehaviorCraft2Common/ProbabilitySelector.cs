@@ -46,7 +46,7 @@ namespace BehaviorCraft2Common
             {
                 // Selects a node
                 if (selected == null || selected.Status == NodeStatus.Failed ||
-                        selected.Status == NodeStatus.Exception)
+                        selected.Status == NodeStatus.Exception || selected.Status == NodeStatus.Interrupted)
                     selected = SelectNode();
 
                 // If a selected node is set, execute this node
@@ -70,7 +70,7 @@ namespace BehaviorCraft2Common
                     }
                     // If the selected node has failed, choose another child node
                     else if (selected.Status == NodeStatus.Failed ||
-                                selected.Status == NodeStatus.Exception)
+                                selected.Status == NodeStatus.Exception || selected.Status == NodeStatus.Interrupted)
                     {
                         attempted.Add(selected);
                     }

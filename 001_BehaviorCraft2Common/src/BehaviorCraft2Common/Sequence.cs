@@ -9,6 +9,7 @@ namespace BehaviorCraft2Common
     ///    Once all children succeeds, Sequence succeeds
     /// 3. True children are skipped.
     /// 4. If a child returns false, the sequence stops and returns false.
+    ///    A child that ends in Exception or Interrupted stops it with that status.
     /// </summary>
     public class Sequence : MultiChildNode
     {
@@ -40,9 +41,10 @@ namespace BehaviorCraft2Common
                 
                 currentResult = children[i].Status;
 
-                if (currentResult == NodeStatus.Failed)
+                if (currentResult == NodeStatus.Failed || currentResult == NodeStatus.Exception ||
+                        currentResult == NodeStatus.Interrupted)
                 {
-                    status = NodeStatus.Failed;
+                    status = currentResult;
                     return;
                 }
                 else if (currentResult == NodeStatus.Active)

@@ -39,7 +39,8 @@ namespace BehaviorCraft2Common
                     status = NodeStatus.Succeeded;
                     return;
                 }
-                else if (children[i].Status == NodeStatus.Failed)
+                else if (children[i].Status == NodeStatus.Failed || children[i].Status == NodeStatus.Exception ||
+                        children[i].Status == NodeStatus.Interrupted)
                 {
                     i++;
                 }

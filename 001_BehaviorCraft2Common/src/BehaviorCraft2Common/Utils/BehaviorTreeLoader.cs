@@ -235,7 +235,7 @@ namespace BehaviorCraft2Common.Utils
         private Selector InstantiateSelectorNode(string nodeType, string nodeName, 
             List<Node> children, params KeyValuePair<string, string>[] parameters)
         {
-            if (nodeType.StartsWith("Sequential"))
+            if (nodeType.StartsWith("Sequential") || nodeType == "Selector")
             {
                 return new SequentialSelector(children.ToArray());
             }
