@@ -55,6 +55,14 @@ namespace BehaviorCraft2Tests
 
             Assert.Equal(NodeStatus.Succeeded, BehaviorTreeTests.Run(plan));
             Assert.Equal(new[] { "GetWood", "MakeFire" }, TestGame.Ran);
+
+            // A second search on the same AStar starts from the new goal alone.
+            TestGame.Reset();
+            AStar search = new AStar(planning.Library);
+            State state = new State(planning.Library, planning.Goals);
+            search.Search(planning.GetGoalByName("BeFed"), state);
+            List<LibraryEntry> path = search.Search(planning.GetGoalByName("BeWarm"), state);
+            Assert.Equal(new[] { "GetWood", "MakeFire" }, path.ConvertAll(l => l.ComponentName));
         }
 
         [Theory]

@@ -26,6 +26,7 @@ namespace BehaviorCraft2.Planning
         public List<LibraryEntry> Search(Goal g, State state)
         {
             SearchNode goal = null;
+            leafNodes.Clear();
 
             SearchNode start = new SearchNode(g, state);
             List<SearchNode> new_nodes = start.Expand(componentLibrary);
