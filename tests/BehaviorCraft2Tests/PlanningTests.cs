@@ -122,10 +122,24 @@ namespace BehaviorCraft2Tests
             BlackBoard.EraseBlackBoard(goal + "Test");
         }
 
-        [Fact]
-        public void PlanningNodeCountsItsReplans()
+        [Theory]
+        [InlineData("")]
+        [InlineData("Sequence")]
+        [InlineData("SequentialSelector")]
+        [InlineData("ProbabilitySelector")]
+        public void PlanningNodeCountsItsReplans(string parent)
         {
-            BehaviorTree tree = PlanningTree("BeDry", "ReplanTest");
+            BlackBoard.NewBehaviorTreeBlackBoard("ReplanTest");
+            BlackBoard.WriteValueOnBlackBoard("ReplanTest", "Planner", NewPlanner(false));
+            // A plan that fails is tried again on the next tick, also under a composite that loops over its children.
+            Node node = new PlanningNode(planning.GetGoalByName("BeDry"));
+            if (parent == "Sequence")
+                node = new Sequence(node);
+            else if (parent == "SequentialSelector")
+                node = new SequentialSelector(node);
+            else if (parent == "ProbabilitySelector")
+                node = new ProbabilitySelector(new KeyValuePair<double, Node>(1.0, node));
+            BehaviorTree tree = new BehaviorTree(node, "ReplanTest");
 
             tree.Execute();
             Assert.Equal(1, BlackBoard.GetValueFromBlackBoard<int>("ReplanTest", "BeDryReplans"));

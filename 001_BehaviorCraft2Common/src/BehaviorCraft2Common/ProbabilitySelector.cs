@@ -63,8 +63,9 @@ namespace BehaviorCraft2Common
 
                         return;
                     }
-                    // If the selected node is active, will remain in this state
-                    else if (selected.Status == NodeStatus.Active)
+                    // If the selected node is active, or back to Initialized to run again on the next tick,
+                    // will remain in this state
+                    else if (selected.Status == NodeStatus.Active || selected.Status == NodeStatus.Initialized)
                     {
                         return;
                     }

@@ -37,7 +37,12 @@ namespace BehaviorCraft2Common
             while (hasMoreNodes(i))
             {
                 if ((currentResult == NodeStatus.Active) || (currentResult == NodeStatus.Initialized))
+                {
                     children[i].Execute();
+                    // A child that went back to Initialized runs again on the next tick.
+                    if (children[i].Status == NodeStatus.Initialized)
+                        return;
+                }
                 
                 currentResult = children[i].Status;
 

@@ -44,8 +44,9 @@ namespace BehaviorCraft2Common
                 {
                     i++;
                 }
-                else if (children[i].Status == NodeStatus.Active)
+                else if (children[i].Status == NodeStatus.Active || children[i].Status == NodeStatus.Initialized)
                 {
+                    // Still running, or back to Initialized to run again on the next tick.
                     return;
                 }
             }
