@@ -40,7 +40,7 @@ namespace BehaviorCraft2Tests
         {
             List<string> trees = loader.AvailableTrees();
 
-            Assert.Equal(27, trees.Count);
+            Assert.Equal(29, trees.Count);
             Assert.Equal("Sequence", trees[0]);
         }
 
@@ -100,6 +100,8 @@ namespace BehaviorCraft2Tests
         [InlineData("AParallelFail", NodeStatus.Failed, "A,F")]
         [InlineData("SParallel", NodeStatus.Succeeded, "A,F")]
         [InlineData("SParallelFail", NodeStatus.Failed, "A,F")]
+        [InlineData("AParallelInterrupted", NodeStatus.Failed, "A,I")]
+        [InlineData("SParallelInterrupted", NodeStatus.Failed, "A,I")]
         [InlineData("MParallel", NodeStatus.Succeeded, "A,F")]
         [InlineData("MParallelFail", NodeStatus.Failed, "A,F")]
         [InlineData("Decorator", NodeStatus.Succeeded, "")]

@@ -48,7 +48,7 @@ namespace BehaviorCraft2Common
                 for (int i = 0; i < children.Count; i++)
                 {
                     if (children[i].Status == NodeStatus.Failed ||
-                        children[i].Status == NodeStatus.Exception)
+                        children[i].Status == NodeStatus.Exception || children[i].Status == NodeStatus.Interrupted)
                     {
                         status = NodeStatus.Failed;
                         return;

@@ -59,7 +59,7 @@ namespace BehaviorCraft2Common
                 {
                     if (mustSucceed[i] &&
                         (children[i].Status == NodeStatus.Failed || 
-                        children[i].Status == NodeStatus.Exception))
+                        children[i].Status == NodeStatus.Exception || children[i].Status == NodeStatus.Interrupted))
                     {
                         status = NodeStatus.Failed;
                         return;
