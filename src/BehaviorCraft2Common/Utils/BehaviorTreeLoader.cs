@@ -15,7 +15,7 @@ namespace BehaviorCraft2Common.Utils
     public partial class BehaviorTreeLoader
     {
         // NodeInstantiator is basically the "core" of the system. This is defined by the user. :)
-        private NodeInstantiator aT;
+        private NodeInstantiator instantiator;
 
         // Document containing the bth.
         private XmlDocument btx = new XmlDocument();
@@ -28,12 +28,12 @@ namespace BehaviorCraft2Common.Utils
         /// 
         /// Input:
         /// btxPath: path in the form of string. This is the bth file.
-        /// at: NodeInstantiator. Is the object creator.
+        /// instantiator: NodeInstantiator. Is the object creator.
         /// </summary>
         /// <param name="btxPath"></param>
-        public BehaviorTreeLoader(string btxPath, NodeInstantiator at)
+        public BehaviorTreeLoader(string btxPath, NodeInstantiator instantiator)
         {
-            aT = at;
+            this.instantiator = instantiator;
             // Create the xml reader and load the document.
             XmlReaderSettings settings = new XmlReaderSettings();
             settings.IgnoreComments = true;
@@ -377,7 +377,7 @@ namespace BehaviorCraft2Common.Utils
 
         private Decorator InstantiateDecoratorNode(string nodeType, string nodeName, Node child, params KeyValuePair<string,string>[] parameters)
         {
-            return aT.InstantiateDecoratorNode(nodeType, nodeName, child, parameters);     
+            return instantiator.InstantiateDecoratorNode(nodeType, nodeName, child, parameters);     
         }
 
         /// <summary>
@@ -431,12 +431,12 @@ namespace BehaviorCraft2Common.Utils
 
         private Action InstantiateActionNode(string nodeType, string nodeName, params KeyValuePair<string, string>[] parameters)
         {
-            return aT.InstantiateActionNode(nodeType, nodeName, parameters);
+            return instantiator.InstantiateActionNode(nodeType, nodeName, parameters);
         }
 
         private Condition InstantiateConditionNode(string nodeType, string nodeName, params KeyValuePair<string, string>[] parameters)
         {
-            return aT.InstantiateConditionNode(nodeType, nodeName, parameters);
+            return instantiator.InstantiateConditionNode(nodeType, nodeName, parameters);
         }
     }
 }
