@@ -113,7 +113,7 @@ namespace BehaviorCraft2.Planning.Utils
             {
                 String entryName = "";
                 String component = "";
-                Precondition pair = new Precondition(new PreconditionEntry[] { } );
+                Precondition precondition = new Precondition(new PreconditionEntry[] { } );
                 Effect effect = new Effect(new EffectEntry[] { });
 
                 // find name of libraryentry
@@ -151,7 +151,7 @@ namespace BehaviorCraft2.Planning.Utils
 
                 if (pxml != null)
                 {
-                    pair = InsertPrecondition(pxml);
+                    precondition = InsertPrecondition(pxml);
                 }
 
                 if (exml != null)
@@ -159,7 +159,7 @@ namespace BehaviorCraft2.Planning.Utils
                     effect = InsertEffect(exml);
                 }
 
-                libraryEntries.Add(entryName, new LibraryEntry(pair, component, effect));
+                libraryEntries.Add(entryName, new LibraryEntry(precondition, component, effect));
             }
         }
         
@@ -355,14 +355,14 @@ namespace BehaviorCraft2.Planning.Utils
             }
 
             List<EffectEntry> el = new List<EffectEntry>();
-            foreach (XmlNode xmlprecondition in xml.ChildNodes)
+            foreach (XmlNode xmleffectentry in xml.ChildNodes)
             {
-                el.Add(InsertEffectEntry(xmlprecondition));
+                el.Add(InsertEffectEntry(xmleffectentry));
             }
 
-            Effect cpre = new Effect(el);
-            effects.Add(name, cpre);
-            return cpre;
+            Effect ceffect = new Effect(el);
+            effects.Add(name, ceffect);
+            return ceffect;
         }
 
 
