@@ -70,7 +70,7 @@ namespace BehaviorCraft2.Planning
                 return false;
             }
             PreconditionEntry p = obj as PreconditionEntry;
-            if ((System.Object)p == null)
+            if (p == null)
             {
                 return false;
             }
