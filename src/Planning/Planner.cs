@@ -143,7 +143,7 @@ namespace BehaviorCraft2.Planning
 
                 bool decompose = false;
 
-                List<Goal> result = new List<Goal>();
+                List<Goal> result;
                 if (discounted)
                 {
                     result = SelectDecompositionDiscountedEntropy(planGoal, out decompose);
