@@ -31,6 +31,9 @@ namespace BehaviorCraft2Common
         // List of attempted child nodes.
         private List<Node> attempted = new List<Node>();
 
+        // One generator for all picks, so picks made within the same millisecond differ.
+        private Random random = new Random();
+
         /// <summary>
         /// The ProbabilitySelector ticks when a failure occurs. - not selected the node but moves on to another node.
         /// </summary>
@@ -98,7 +101,6 @@ namespace BehaviorCraft2Common
                 return null;
 
             int selIndex = 0, leftSide = 0;
-            Random random = new Random(DateTime.Now.Millisecond);
             int selector = random.Next(0, 1000000);
 
             // Runs through nodelist to find probabilities.

@@ -40,8 +40,11 @@ namespace BehaviorCraft2Tests
         {
             List<string> trees = loader.AvailableTrees();
 
-            Assert.Equal(29, trees.Count);
+            Assert.Equal(31, trees.Count);
             Assert.Equal("Sequence", trees[0]);
+
+            // The loader lets go of the file once it is read.
+            File.Open(DataFile("trees.bth"), FileMode.Open, FileAccess.Read, FileShare.None).Dispose();
         }
 
         [Fact]
@@ -104,12 +107,29 @@ namespace BehaviorCraft2Tests
         [InlineData("SParallelInterrupted", NodeStatus.Failed, "A,I")]
         [InlineData("MParallel", NodeStatus.Succeeded, "A,F")]
         [InlineData("MParallelFail", NodeStatus.Failed, "A,F")]
+        [InlineData("OneChildSequence", NodeStatus.Succeeded, "A")]
         [InlineData("Decorator", NodeStatus.Succeeded, "")]
         public void EachNodeTicksToItsRule(string name, NodeStatus expected, string ran)
         {
             Assert.Equal(expected, Run(loader.GetBehaviorTree(name)));
             if (ran != null)
                 Assert.Equal(ran, string.Join(",", TestGame.Ran));
+        }
+
+        [Fact]
+        public void ProbabilitySelectorPicksAtRandomOnEachRun()
+        {
+            // Runs in a row, well within a millisecond, each pick their first child afresh.
+            BehaviorTree tree = loader.GetBehaviorTree("ProbabilityEither");
+            int changes = 0;
+            for (int i = 0; i < 200; i++)
+            {
+                tree.Clear();
+                Run(tree);
+                if (i > 0 && TestGame.Ran[i] != TestGame.Ran[i - 1])
+                    changes++;
+            }
+            Assert.True(changes > 50, "The pick changed " + changes + " times in 200 runs");
         }
 
         [Fact]

@@ -37,8 +37,10 @@ namespace BehaviorCraft2Common.Utils
             // Create the xml reader and load the document.
             XmlReaderSettings settings = new XmlReaderSettings();
             settings.IgnoreComments = true;
-            XmlReader xmlRead = XmlReader.Create(btxPath, settings);
-            btx.Load(xmlRead);
+            using (XmlReader xmlRead = XmlReader.Create(btxPath, settings))
+            {
+                btx.Load(xmlRead);
+            }
 
             // Next identify behavior trees in the document.
             IdentifyBehaviorTrees();
@@ -162,7 +164,7 @@ namespace BehaviorCraft2Common.Utils
             }
 
             // This means the node is a one child node. some of these nodes might require a nameIdentifier. Throw exepction if this is not the case, instantiate otherwise.
-            if (childnodes.Count == 1)
+            if (childnodes.Count == 1 && type == "Decorator")
             {
                 if (nameIdentifier != "")
                     return InstantiateOneChildNode(type, nameIdentifier, childnodes[0], parameters.ToList<KeyValuePair<string, string>>().ToArray());
@@ -170,7 +172,7 @@ namespace BehaviorCraft2Common.Utils
                 throw new Exception("Missing identifier for one child node");
             }
 
-            // Finally we have a multi child node, containing mulitple children. This will only be handled by selectors, sequences and parallels in BC2
+            // Finally we have a multi child node, containing one or more children. This will only be handled by selectors, sequences and parallels in BC2
             return InstantiateMultiChildNode(type, nameIdentifier, childnodes, parameters.ToList<KeyValuePair<string, string>>().ToArray());
 
 
