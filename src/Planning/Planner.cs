@@ -26,6 +26,9 @@ namespace BehaviorCraft2.Planning
         //The behavior tree loader that contains all the sub-BTs for the leaf nodes.
         BehaviorTreeLoader loader;
 
+        //One generator for all selections, so selections made within the same millisecond differ.
+        Random random = new Random();
+
         //Whether we are using an a-star debugging mechanism.
         private static bool debug = false;
         public static bool Debug { get { return debug; } set { debug = value; } }
@@ -251,7 +254,7 @@ namespace BehaviorCraft2.Planning
                 decomposed = true;
                 return list[0].DecomposedTo;
             }
-            else if (list.Count == goal.Decompositions.Count && goal.TimesSelected == timesSelected)
+            else if (found && list.Count == goal.Decompositions.Count && goal.TimesSelected == timesSelected)
             {
                 List<Goal> temp = new List<Goal>();
                 temp.Add(goal);
@@ -259,9 +262,7 @@ namespace BehaviorCraft2.Planning
                 list.Add(d);
             }
             
-            Random r = new Random(DateTime.Now.Millisecond + DateTime.Now.Minute);
-
-            int selectedEntry = r.Next(0, list.Count);
+            int selectedEntry = random.Next(0, list.Count);
 
             if (list[selectedEntry].DecomposedTo.Count == 1 && list[selectedEntry].DecomposedTo[0] == goal) //If we decomposed to... ourselves. (E.g. indicating that we should return the goals)
             {
@@ -355,7 +356,7 @@ namespace BehaviorCraft2.Planning
                 return list[0].DecomposedTo;
             }
 
-            if (list.Count == goal.Decompositions.Count && goal.TimesSelected == timesSelected)
+            if (found && list.Count == goal.Decompositions.Count && goal.TimesSelected * goal.Discount == timesSelected)
             {
                 List<Goal> temp = new List<Goal>();
                 temp.Add(goal);
@@ -363,9 +364,7 @@ namespace BehaviorCraft2.Planning
                 list.Add(d);
             }
 
-            Random r = new Random(DateTime.Now.Millisecond + DateTime.Now.Minute);
-
-            int selectedEntry = r.Next(0, list.Count);
+            int selectedEntry = random.Next(0, list.Count);
 
             if (list[selectedEntry].DecomposedTo.Count == 1 && list[selectedEntry].DecomposedTo[0] == goal) //If we decomposed to... ourselves. (E.g. indicating that we should return the goals)
             {

@@ -55,7 +55,7 @@ namespace BehaviorCraft2.Planning
             }
 
             //Saves the original value list.
-            originalValues = preconditionValues;
+            originalValues = new List<PreconditionEntry>(preconditionValues);
         }
 
         public int CountPreconditions

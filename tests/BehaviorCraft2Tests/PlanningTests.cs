@@ -29,11 +29,14 @@ namespace BehaviorCraft2Tests
         [Fact]
         public void LoadsGoalsAndLibrary()
         {
-            Assert.Equal(6, planning.Goals.Count);
+            Assert.Equal(8, planning.Goals.Count);
             Assert.Equal(5, planning.Library.Count);
             Assert.Equal(2, planning.GetGoalByName("Camp").Decompositions[0].DecomposedTo.Count);
             Assert.Equal(0.9, planning.GetGoalByName("Camp").Decompositions[0].Discount);
             Assert.Null(planning.GetGoalByName("Nope"));
+
+            // The loader lets go of the file once it is read.
+            File.Open(BehaviorTreeTests.DataFile("planning.xml"), FileMode.Open, FileAccess.Read, FileShare.None).Dispose();
         }
 
         [Theory]
@@ -77,6 +80,45 @@ namespace BehaviorCraft2Tests
         }
 
         [Fact]
+        public void PicksAtRandomAmongTiedDecompositions()
+        {
+            // No entry reaches Settle, so it is never planned as itself: each plan, well within a millisecond,
+            // takes one of its two decompositions afresh.
+            Goal settle = planning.GetGoalByName("Settle");
+            Planner planner = NewPlanner(false);
+            int changes = 0;
+            string last = null;
+            for (int i = 0; i < 200; i++)
+            {
+                TestGame.Reset();
+                foreach (DecompositionEntry d in settle.Decompositions)
+                    d.TimesSelected = 1;
+                Assert.Equal(NodeStatus.Succeeded, BehaviorTreeTests.Run(planner.Plan(settle)));
+                if (last != null && TestGame.Ran[0] != last)
+                    changes++;
+                last = TestGame.Ran[0];
+            }
+            Assert.True(changes > 50, "The decomposition changed " + changes + " times in 200 plans");
+        }
+
+        [Fact]
+        public void DiscountedPlanningWeighsTheGoalByItsOwnDiscount()
+        {
+            // Supper, at twice the discount of its decompositions, is first planned through one of them.
+            Goal supper = planning.GetGoalByName("Supper");
+            Planner planner = NewPlanner(true);
+            for (int i = 0; i < 50; i++)
+            {
+                TestGame.Reset();
+                supper.TimesSelected = 1;
+                foreach (DecompositionEntry d in supper.Decompositions)
+                    d.TimesSelected = 1;
+                Assert.Equal(NodeStatus.Succeeded, BehaviorTreeTests.Run(planner.Plan(supper)));
+                Assert.Equal(3, TestGame.Ran.Count);
+            }
+        }
+
+        [Fact]
         public void RefusesAGoalNotGivenAndGivesNoPlanForASatisfiedGoal()
         {
             Planner planner = new Planner(new List<Goal> { planning.GetGoalByName("BeWarm") }, trees, planning.Library, false, false);
@@ -97,7 +139,7 @@ namespace BehaviorCraft2Tests
 
             string[] lines = File.ReadAllLines(Logger.LogPath);
             Assert.Equal(5, lines.Length);
-            Assert.Equal("Number of goals: 6", lines[0]);
+            Assert.Equal("Number of goals: 8", lines[0]);
             Assert.EndsWith(" is in goals: True", lines[4]);
         }
 

@@ -26,8 +26,10 @@ namespace BehaviorCraft2.Planning.Utils
 
             XmlReaderSettings settings = new XmlReaderSettings();
             settings.IgnoreComments = true;
-            XmlReader reader = XmlReader.Create(pxPath,settings);
-            btx.Load(reader);
+            using (XmlReader reader = XmlReader.Create(pxPath,settings))
+            {
+                btx.Load(reader);
+            }
             Process();
         }
 
